@@ -959,9 +959,9 @@ namespace FirecrackerHD
             fred.MaxAge = maxAge;
             fred.ModColor = Color.White;
             fred.TextureIndex = 0;
-            // Next(0, 4) returns 0 to 3, so the fifth strip in each set (index 4) is never chosen.
-            // The cue name uses the same index, so each set needs cues ending in _0 through _3.
-            fred.RandomAnimationIndex = explosionAnimationRandomizer.Next(0, 4);
+            // Next(0, 5) returns 0 to 4, so any of the five strips in each set can be chosen.
+            // The cue name uses the same index, so each set needs cues ending in _0 through _4.
+            fred.RandomAnimationIndex = explosionAnimationRandomizer.Next(0, 5);
             fred.AnimationStartTime = 0;
             fred.IsExploding = false;
             fred.IsDoneExploding = false;
