@@ -351,9 +351,9 @@ namespace FirecrackerHD
                         {
                             // Any acceptable pad can start the game, and Start or A are treated
                             // alike. This check uses raw current state, not the edge test, so the
-                            // A that starts the game stays held. It is still Released in the
-                            // previous row when MainGame runs next frame, so it also fires the
-                            // first explosion.
+                            // A that starts the game stays held. The copy at the end of Update puts
+                            // it in the previous row too, so MainGame sees no new press and fires
+                            // no explosion until A is pressed again.
                             if ((IsAcceptablePad(index)) && (GamePad.GetState((PlayerIndex)index).Buttons.Start == ButtonState.Pressed) || (IsAcceptablePad(index)) && (GamePad.GetState((PlayerIndex)index).Buttons.A == ButtonState.Pressed))
                             {
                                 // Record which index is used to make devide choice.
