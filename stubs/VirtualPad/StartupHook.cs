@@ -41,15 +41,14 @@ public static class StartupHook
             string name = line.Trim().ToLowerInvariant();
             if (name != "guide" && Array.IndexOf(buttonNames, name) >= 0)
             {
-                // The game reads the pad only after its event pump has taken the press in, which
-                // does not happen while it loads, so the 150 ms start from there.
+                // The game reads the pad only after its event pump has taken a change in, which
+                // does not happen while it loads, so the 150 ms start from there, and the next
+                // press waits for the release to be seen.
                 SetButton(name, true);
-                while (!IsDown(name))
-                {
-                    Thread.Sleep(10);
-                }
+                WaitUntilSeen(name, true);
                 Thread.Sleep(150);
                 SetButton(name, false);
+                WaitUntilSeen(name, false);
             }
         }
     }
@@ -97,9 +96,12 @@ public static class StartupHook
         set(joystick, Array.IndexOf(buttonNames, name), pressed ? (byte)1 : (byte)0);
     }
 
-    static unsafe bool IsDown(string name)
+    static unsafe void WaitUntilSeen(string name, bool pressed)
     {
         var get = (delegate* unmanaged<IntPtr, int, byte>)NativeLibrary.GetExport(sdl, "SDL_JoystickGetButton");
-        return get(joystick, Array.IndexOf(buttonNames, name)) == 1;
+        while ((get(joystick, Array.IndexOf(buttonNames, name)) == 1) != pressed)
+        {
+            Thread.Sleep(10);
+        }
     }
 }
