@@ -163,6 +163,8 @@ namespace FirecrackerHD.Tests
                 run.Do(() => Assert.Equal(NoPurchasePowerInGame, run.State));
                 run.Press("a");
                 run.Do(() => Assert.Equal(MainGame, run.State));
+                // A buyer signs in while the screen is open: A asks for sign-in, then the
+                // marketplace opens. Then B opens the upsell screen, where A buys.
                 run.Press("x");
                 run.Do(() => Gamer.SignedInGamers.gamers[0] = buyer);
                 run.Press("a");
