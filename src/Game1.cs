@@ -433,7 +433,7 @@ namespace FirecrackerHD
                                 keepRectangleSize = true;
                                 // Set A keeps its frame size and is placed at the random point.
                                 // Its sound cue is "soundA_" plus the chosen animation index.
-                                AddFredExplosion(explosionPosition, 1, 1000, gameTime, soundIDA, keepRectangleSize, SetAarray);
+                                AddFredExplosion(explosionPosition, 1, 3000, gameTime, soundIDA, keepRectangleSize, SetAarray);
                             }
                         }
                         
@@ -504,7 +504,7 @@ namespace FirecrackerHD
                                     // OrginalPosition.
                                     Vector2 upperLeft = new Vector2(0, 0);
                                     keepRectangleSize = false;
-                                    AddFredExplosion(upperLeft, 1, 1000, gameTime, soundIDC, keepRectangleSize, SetCarray);
+                                    AddFredExplosion(upperLeft, 1, 3000, gameTime, soundIDC, keepRectangleSize, SetCarray);
                                 }
                             }
 
@@ -515,9 +515,10 @@ namespace FirecrackerHD
                                 {
                                     keepRectangleSize = false;
                                     Vector2 upperLeft = new Vector2(0, 0);
-                                    // Set B uses a 10000 ms max age where A and C use 1000. Its
-                                    // strips are much longer, with 53 to 129 frames at 3 updates
-                                    // each, so a 1000 ms limit would cut them off early. Removal
+                                    // Set B uses a 10000 ms max age where A and C use 3000, which
+                                    // outlasts their strips of 9 to 42 frames at 3 updates each.
+                                    // Set B's strips are much longer, with 53 to 129 frames, so a
+                                    // 3000 ms limit would cut most of them off early. Removal
                                     // still happens at whichever comes first: the last frame or
                                     // the max age.
                                     AddFredExplosion(upperLeft, 1, 10000, gameTime, soundIDB, keepRectangleSize, SetBarray);
@@ -746,7 +747,7 @@ namespace FirecrackerHD
         private void UpdateFred(GameTime gameTime)
         {
             // BirthTime and MaxAge are in milliseconds of total game time. For example, a Fred
-            // born at 5000 with MaxAge 1000 is removed once time passes 6000.
+            // born at 5000 with MaxAge 3000 is removed once time passes 8000.
             float time = (float)gameTime.TotalGameTime.TotalMilliseconds;
 
             // Loop through particles.

@@ -79,7 +79,7 @@ namespace FirecrackerHD.Tests
                     {
                         Assert.Same(run.Get<Texture2D[][]>("SetAarray")[4], fred.AnimationArray);
                         Assert.Equal("soundA_4", fred.ExplosionSound);
-                        Assert.Equal(1000, fred.MaxAge);
+                        Assert.Equal(3000, fred.MaxAge);
                         Assert.InRange(fred.FredRectangle.X, 0, 639);
                         Assert.InRange(fred.FredRectangle.Y, 0, 359);
                         Assert.Equal(fred.AnimationArray[0].Bounds.Size, fred.FredRectangle.Size);
@@ -194,7 +194,7 @@ namespace FirecrackerHD.Tests
                     var (c, b) = (run.Freds[0], run.Freds[1]);
                     Assert.Equal("soundC_" + Array.IndexOf(run.Get<Texture2D[][]>("SetCarray"), c.AnimationArray), c.ExplosionSound);
                     Assert.Equal("soundB_" + Array.IndexOf(run.Get<Texture2D[][]>("SetBarray"), b.AnimationArray), b.ExplosionSound);
-                    Assert.Equal((1000, 10000), (c.MaxAge, b.MaxAge));
+                    Assert.Equal((3000, 10000), (c.MaxAge, b.MaxAge));
                     Assert.Equal(new Rectangle(0, 0, 1280, 720), c.FredRectangle);
                     Assert.Equal(new Rectangle(0, 0, 1280, 720), b.FredRectangle);
                 });
@@ -267,17 +267,16 @@ namespace FirecrackerHD.Tests
         [Fact]
         public void ExplosionsAdvanceEveryThirdUpdateAndEndAfterTheirLastFrameOrMaxAge()
         {
-            // Strip 0 of set A has 12 frames, strip 0 of set C 42 and strip 2 of set B 53.
+            // Strip 2 of set A has 32 frames, strip 0 of set C 42 and strip 2 of set B 53.
             var frames = new[] { new List<int>(), new List<int>(), new List<int>() };
-            double update = 0;
             GameRun.Play(run =>
             {
                 Guide.IsTrialMode = false;
                 Fred[] freds = null;
-                run.Do(() => run.Set("explosionAnimationRandomizer", new Picks(0, 0, 2)));
+                run.Do(() => run.Set("explosionAnimationRandomizer", new Picks(2, 0, 2)));
                 run.Press("a");
                 run.Hold("a", "b", "y");
-                run.Do(() => (freds, update) = (run.Freds.ToArray(), run.Game.TargetElapsedTime.TotalMilliseconds));
+                run.Do(() => freds = run.Freds.ToArray());
                 run.Until(() =>
                 {
                     for (int i = 0; i < 3; i++)
@@ -287,8 +286,14 @@ namespace FirecrackerHD.Tests
                     return frames[0].Count == 170;
                 });
                 run.Release("a", "b", "y");
+                // An explosion does not age in the exit box, but its max age still counts: 200
+                // updates pass 3000 ms, so it is removed as soon as the game goes back.
+                run.Press("a");
+                run.Press("back");
+                run.Wait(200);
+                run.Press("b");
+                run.Do(() => Assert.Empty(run.Freds));
             });
-            int pastMaxAge = (int)(1000 / update) + 1;
             void Plays(List<int> strip, int length, int end)
             {
                 for (int k = 0; k < end; k++)
@@ -297,8 +302,8 @@ namespace FirecrackerHD.Tests
                 }
                 Assert.Equal(-1, strip[end]);
             }
-            Plays(frames[0], 12, 3 * 12 - 2);
-            Plays(frames[1], 42, pastMaxAge);
+            Plays(frames[0], 32, 3 * 32 - 2);
+            Plays(frames[1], 42, 3 * 42 - 2);
             Plays(frames[2], 53, 3 * 53 - 2);
         }
 
