@@ -286,7 +286,7 @@ namespace FirecrackerHD.Tests
                     return frames[0].Count == 170;
                 });
                 run.Release("a", "b", "y");
-                // An explosion does not age in the exit box, but its max age still counts: 200
+                // An explosion does not animate in the exit box, but its age still counts: 200
                 // updates pass 3000 ms, so it is removed as soon as the game goes back.
                 run.Press("a");
                 run.Press("back");
