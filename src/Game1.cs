@@ -765,8 +765,6 @@ namespace FirecrackerHD
                 }
                 else 
                 {
-                    float birthAge = age / fred.MaxAge;
-
                         fred.Position.Y = fred.OrginalPosition.Y;
                         fred.Position.X = fred.OrginalPosition.X;
 
@@ -966,7 +964,7 @@ namespace FirecrackerHD
             fred.AnimationStartTime = 0;
             fred.IsExploding = false;
             fred.IsDoneExploding = false;
-            fred.Angle = MathHelper.ToRadians((float)randomizer.Next(360));
+            fred.Angle = MathHelper.ToRadians(randomizer.Next(360));
             fred.AnimationArray = explosionArray[fred.RandomAnimationIndex];
             // For example, "soundA" with index 2 plays cue "soundA_2". The cue must exist in the
             // sound bank, or PlayCue fails.
