@@ -24,7 +24,7 @@ namespace FirecrackerHD
         public Texture2D[] AnimationArray;
         public Rectangle FredRectangle;
         /// <summary>
-        /// Counts drawn frames, separate from the time-based AnimationStartTime.
+        /// Counts updates between frame steps, separate from the time-based AnimationStartTime.
         /// </summary>
         public int Framecounter;
     }

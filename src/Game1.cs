@@ -741,8 +741,7 @@ namespace FirecrackerHD
         
         /// <summary>
         /// The list is walked backward so that RemoveAt(i) does not shift entries that have not
-        /// been visited yet. Fred values are copied out and written back at the end, so changes
-        /// must go through fredList[i].
+        /// been visited yet.
         /// </summary>
         private void UpdateFred(GameTime gameTime)
         {
