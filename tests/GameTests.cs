@@ -10,13 +10,14 @@ using static FirecrackerHD.Game1.GameState;
 namespace FirecrackerHD.Tests
 {
     /// <summary>
-    /// One test a job, in the order of the jobs, then the rules they rest on.
+    /// One test for each thing the game does, in the order a player meets them, then the rules
+    /// they rest on.
     /// </summary>
-    public class JobTests
+    public class GameTests
     {
         static readonly SignedInGamer buyer = new SignedInGamer { Gamertag = "Tester", PlayerIndex = PlayerIndex.One };
 
-        static JobTests()
+        static GameTests()
         {
             buyer.Privileges.AllowPurchaseContent = true;
         }
