@@ -502,7 +502,7 @@ namespace FirecrackerHD
                                     // keepSize false makes the explosion fill the whole background
                                     // rectangle, so the position passed here only sets
                                     // OrginalPosition.
-                                    Vector2 upperLeft = new Vector2(0, 0);
+                                    Vector2 upperLeft = Vector2.Zero;
                                     keepRectangleSize = false;
                                     AddFredExplosion(upperLeft, 1, 3000, gameTime, soundIDC, keepRectangleSize, SetCarray);
                                 }
@@ -514,7 +514,7 @@ namespace FirecrackerHD
                                     (myGamePadStates[1, z].Buttons.Y == ButtonState.Released))
                                 {
                                     keepRectangleSize = false;
-                                    Vector2 upperLeft = new Vector2(0, 0);
+                                    Vector2 upperLeft = Vector2.Zero;
                                     // Set B uses a 10000 ms max age where A and C use 3000, which
                                     // outlasts their strips of 9 to 42 frames at 3 updates each.
                                     // Set B's strips are much longer, with 53 to 129 frames, so a
